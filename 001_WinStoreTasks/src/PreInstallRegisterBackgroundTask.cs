@@ -1,7 +1,6 @@
 namespace WinStoreTasks
 {
     using System;
-    using System.Runtime.InteropServices.WindowsRuntime;
     using Windows.ApplicationModel.Background;
     using Windows.Foundation;
     using Windows.Foundation.Collections;

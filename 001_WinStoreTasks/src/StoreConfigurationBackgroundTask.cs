@@ -1,7 +1,6 @@
 namespace WinStoreTasks
 {
     using System;
-    using System.Runtime.InteropServices.WindowsRuntime;
     using Windows.ApplicationModel.AppService;
     using Windows.ApplicationModel.Background;
     using Windows.Foundation.Collections;

@@ -57,7 +57,7 @@ namespace WinStoreTasks
         {
         }
 
-        private async Task UpdateCustomTileAsync()
+        internal async Task UpdateCustomTileAsync()
         {
             var homeSpotlightUrl = await Nexus
                 .CompleteUrlFromEndpoint(Nexus.Endpoint.StorefrontLiveTilesV4Live);

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.ApplicationModel.Background;
 using WinStore.Instrumentation;
 using WinStore.MODiscovery;

@@ -1,6 +1,6 @@
 using WinStore.Instrumentation;
 using Windows.ApplicationModel.Background;
-using WinStore.OEMDiscovery;
+using WinStore.OemDiscovery;
 
 namespace WinStoreTasks
 {
@@ -16,7 +16,7 @@ namespace WinStoreTasks
             // Cancellation is logged only; the awaited refresh is not interrupted.
             taskInstance.Canceled += this.OnCanceled;
             Log.LogInformation("OEMDiscoveryTask fired, Suspend Count={0}", taskInstance.SuspendedCount);
-            await OEMDiscoveryController.EnsureFreshnessAsync();
+            await OemDiscoveryController.EnsureFreshnessAsync();
             deferral.Complete();
         }
 

@@ -1,7 +1,7 @@
 using WinStore.Instrumentation;
 using Windows.ApplicationModel.Background;
 using WinStore.MODiscovery;
-using WinStore.OEMDiscovery;
+using WinStore.OemDiscovery;
 using WinStore.DeviceRaids;
 using WinStore.Core.Telemetry;
 using WinStore.LanguageBasedSearch;
@@ -24,7 +24,7 @@ namespace WinStoreTasks
             // logging on; a failure in one stops the ones after it, and the deferral then stays
             // open.
             MODiscoveryController.EnsureDependencies(enableAsyncLogging: true);
-            OEMDiscoveryController.EnsureDependencies(enableAsyncLogging: true);
+            OemDiscoveryController.EnsureDependencies(enableAsyncLogging: true);
             ItemRaidController.EnsureDependencies(enableAsyncLogging: true);
             TelemetryController.EnsureDependencies(enableAsyncLogging: true);
             LanguageSearchController.EnsureDependencies(enableAsyncLogging: true);
