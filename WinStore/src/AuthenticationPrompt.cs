@@ -1,0 +1,7 @@
+namespace WinStore.Identity
+{
+    public enum AuthenticationPrompt
+    {
+        None,
+    }
+}
