@@ -1,5 +1,5 @@
-// Stand-in for the storefront service's data contracts (Microsoft.Marketplace.Storefront.Contracts), which are
-// not published: plain data classes with just what TileUpdateTask reads from the live tile response.
+// Stand-in for the storefront service's data contracts, which can't be had here: plain data classes with just
+// what TileUpdateTask reads from the live tile response.
 using System;
 using System.Collections.Generic;
 using Microsoft.Marketplace.Storefront.Contracts.V3;
