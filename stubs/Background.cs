@@ -40,16 +40,12 @@ namespace Windows.ApplicationModel.Background
     {
     }
 
+    // Nothing here fires on a schedule: the host runs a task when asked, so the period is not kept.
     public sealed class TimeTrigger : IBackgroundTrigger
     {
         public TimeTrigger(uint freshnessTime, bool oneShot)
         {
-            FreshnessTime = freshnessTime;
-            OneShot = oneShot;
         }
-
-        public uint FreshnessTime { get; }
-        public bool OneShot { get; }
     }
 
     public sealed class MobileBroadbandPinLockStateChangeTrigger : IBackgroundTrigger

@@ -9,7 +9,7 @@ namespace Windows.ApplicationModel.Background
 {
     public static class TaskHost
     {
-        public static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
+        private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
 
         // Returns true when the task completed, false when it was cancelled for running too long.
         public static async Task<bool> RunAsync(string entryPoint, object triggerDetails = null, TimeSpan? timeout = null)
