@@ -17,12 +17,12 @@ namespace WinStoreTasks.Tests
             {"ProductId":"c","Title":"C","DisplayPrice":"$2","SpotlightDescription":"About C","Images":[]}
             """;
 
-        private void ServeLiveTiles(string count)
+        private void ServeLiveTiles(string count, string spotlightPath = "/pages/HomeSpotlight", string manifestPath = "/manifests/livetile")
         {
             Serve("livetiles", """
-                [{"Path":"/pages/HomeSpotlight","ExpiryUtc":"2030-01-01T00:00:00Z","Payload":{"Items":[PRODUCTS]}},
-                 {"Path":"/manifests/livetile","ExpiryUtc":"2030-01-01T00:00:00Z","Payload":{"Properties":{"NumberOfProductsToShowOnLiveTile":"COUNT"}}}]
-                """.Replace("PRODUCTS", Products).Replace("COUNT", count));
+                [{"Path":"SPOTLIGHT","ExpiryUtc":"2030-01-01T00:00:00Z","Payload":{"Items":[PRODUCTS]}},
+                 {"Path":"MANIFEST","ExpiryUtc":"2030-01-01T00:00:00Z","Payload":{"Properties":{"NumberOfProductsToShowOnLiveTile":"COUNT"}}}]
+                """.Replace("PRODUCTS", Products).Replace("COUNT", count).Replace("SPOTLIGHT", spotlightPath).Replace("MANIFEST", manifestPath));
         }
 
         private static TileNotification[] Tile => TileUpdateManager.CreateTileUpdaterForApplication().Notifications.ToArray();
@@ -59,13 +59,24 @@ namespace WinStoreTasks.Tests
             Assert.Equal(new[] { "a", "b", "c" }, Tile.Select(n => n.Tag));
         }
 
+        [Fact]
+        public async Task PathsThatStartWithTheirKeywordAreFound()
+        {
+            ServeLiveTiles("1", "HomeSpotlight/pages", "livetile/manifest");
+
+            await RunAsync("WinStoreTasks.TileUpdateTask");
+
+            Assert.Equal(new[] { "a" }, Tile.Select(n => n.Tag));
+        }
+
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public async Task EmptyBodyOrFailedRequestLeavesTheTile(bool serverStopped)
+        [InlineData("WinStoreTasks.TileUpdateTask", true)]
+        [InlineData("WinStoreTasks.TileUpdateTask", false)]
+        [InlineData("WinStoreTasks.TileUpdateRunner", false)]
+        public async Task EmptyBodyOrFailedRequestLeavesTheTile(string entryPoint, bool serverStopped)
         {
             ServeLiveTiles("1");
-            await RunAsync("WinStoreTasks.TileUpdateTask");
+            await RunAsync(entryPoint);
             TileNotification[] before = Tile;
 
             if (serverStopped)
@@ -76,9 +87,11 @@ namespace WinStoreTasks.Tests
             {
                 Serve("livetiles", string.Empty);
             }
-            await RunAsync("WinStoreTasks.TileUpdateTask");
+            await RunAsync(entryPoint);
 
             Assert.Equal(before, Tile);
+            // A failed run (the empty body throws) is not logged as completed.
+            Assert.Equal(serverStopped ? 2 : 1, Output.Split('\n').Count(line => line.Contains("TileUpdateTask completed")));
         }
     }
 }

@@ -22,8 +22,9 @@ namespace WinStoreTasks
         {
             taskInstance.Canceled += this.OnCanceled;
 
-            // The task deferral is held until the first request is answered, keeping the
-            // connection open; for any other trigger it is never completed here.
+            // The task deferral is held until the first request is answered or the task is
+            // cancelled, keeping the connection open; for any other trigger only the cancellation
+            // completes it.
             _serviceDeferral = taskInstance.GetDeferral();
             Log.LogInformation("StoreConfigurationTask fired, Suspend Count={0}", taskInstance.SuspendedCount);
 
@@ -103,6 +104,7 @@ namespace WinStoreTasks
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)
         {
             Log.LogWarning("Asked to cancel. Suspended Count={0} Reason={1}", sender.SuspendedCount, reason);
+            _serviceDeferral.Complete();
         }
     }
 }

@@ -46,6 +46,7 @@ namespace WinStoreTasks
             {
                 Log.LogExceptionCatch(ex, "LiveTile: Failed to run TileUpdateTask. ");
                 deferral.Complete();
+                return;
             }
             Log.LogInformation("LiveTile: TileUpdateTask completed");
             deferral.Complete();
@@ -136,13 +137,13 @@ namespace WinStoreTasks
                 foreach (var item in responseItemList)
                 {
                     //HomeSpotlightTemplate
-                    if (item.Path.IndexOf("HomeSpotlight", StringComparison.OrdinalIgnoreCase) > 0 ) 
+                    if (item.Path.IndexOf("HomeSpotlight", StringComparison.OrdinalIgnoreCase) >= 0 ) 
                     {
                         spotlightResponseItem = item;
                     };
 
                     //Manifest
-                    if (item.Path.IndexOf("livetile", StringComparison.OrdinalIgnoreCase) > 0)
+                    if (item.Path.IndexOf("livetile", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         manifestResponseItem = item;
                         // This single expiry is applied to every generated template.

@@ -22,14 +22,14 @@ namespace WinStoreTasks
         public void Run(IBackgroundTaskInstance taskInstance)
         {
             taskInstance.Canceled += OnCanceled;
-            // The deferral is kept in a field and completed only after a request is answered, so
-            // the task lives until then.
+            // The deferral is kept in a field and completed only after a request is answered or the
+            // task is cancelled, so the task lives until then.
             _serviceDeferral = taskInstance.GetDeferral();
             Log.LogInformation("StoreConfigurationTask fired, Suspend Count={0}", taskInstance.SuspendedCount);
             AppServiceTriggerDetails appServiceTrigger = taskInstance.TriggerDetails as AppServiceTriggerDetails;
 
             // Only connections for the "microsoft-storeconfig" service get a request handler; any
-            // other trigger leaves the deferral uncompleted.
+            // other trigger leaves the deferral to the cancellation.
             if (null != appServiceTrigger && appServiceTrigger.Name == "microsoft-storeconfig")
             {
                 _appServiceConnection = appServiceTrigger.AppServiceConnection;
@@ -90,6 +90,7 @@ namespace WinStoreTasks
         private void OnCanceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)
         {
             Log.LogWarning("Asked to cancel. Reason={0}", reason);    
+            _serviceDeferral.Complete();
         }
     }
 }

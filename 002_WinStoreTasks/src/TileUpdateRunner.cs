@@ -34,6 +34,7 @@ namespace WinStoreTasks
             {
                 Log.LogExceptionCatch(ex, @"LiveTile: Failed to run TileUpdateTask. ");
 				deferral.Complete();
+				return;
             }
 
             // Inform the system that the task is finished.
