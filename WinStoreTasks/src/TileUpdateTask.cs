@@ -275,7 +275,7 @@ namespace WinStoreTasks
 
         private string GetLargeSquareTileImage(IList<ImageItem> images)
         {
-            string bestMatcheImageUrl = string.Empty;
+            string bestMatchedImageUrl = string.Empty;
             int bestMatchedImageHeight = 0;
             string backgroundColor = string.Empty;
             foreach (var image in images)
@@ -284,21 +284,21 @@ namespace WinStoreTasks
                 // largest height.
                 if (image.ImageType.Equals("tile", StringComparison.OrdinalIgnoreCase) && image.Width == image.Height && bestMatchedImageHeight < image.Height)
                 {
-                    bestMatcheImageUrl = image.Url.ToString();
+                    bestMatchedImageUrl = image.Url.ToString();
                     bestMatchedImageHeight = image.Height;
                     backgroundColor = image.BackgroundColor;
                 }
             }
 
             // The height is passed as both width and height because only square images are chosen.
-            return CorrectLiveTileImageUrl(bestMatcheImageUrl, backgroundColor, bestMatchedImageHeight, bestMatchedImageHeight);
+            return CorrectLiveTileImageUrl(bestMatchedImageUrl, backgroundColor, bestMatchedImageHeight, bestMatchedImageHeight);
         }
         
         // This method picks up image from the list whose type is Logo and is of square dimensions.
         // If there are more than one such image we pick the one with highest height.
         private string GetLargeSquareLogoImage(IList<ImageItem> images)
         {
-            string bestMatcheImageUrl = string.Empty;
+            string bestMatchedImageUrl = string.Empty;
             int bestMatchedImageHeight = 0;
             string backgroundColor = string.Empty;
             foreach (var image in images)
@@ -307,13 +307,13 @@ namespace WinStoreTasks
                 // compared case-insensitively.
                 if (image.ImageType.Equals("Logo", StringComparison.OrdinalIgnoreCase) && image.Width == image.Height && bestMatchedImageHeight < image.Height)
                 {
-                    bestMatcheImageUrl = image.Url.ToString();
+                    bestMatchedImageUrl = image.Url.ToString();
                     bestMatchedImageHeight = image.Height;
                     backgroundColor = image.BackgroundColor;
                 }
             }
 
-            return CorrectLiveTileImageUrl(bestMatcheImageUrl, backgroundColor, bestMatchedImageHeight, bestMatchedImageHeight);
+            return CorrectLiveTileImageUrl(bestMatchedImageUrl, backgroundColor, bestMatchedImageHeight, bestMatchedImageHeight);
         }
 
         #endregion
