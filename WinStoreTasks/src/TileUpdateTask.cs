@@ -140,7 +140,7 @@ namespace WinStoreTasks
                     if (item.Path.IndexOf("HomeSpotlight", StringComparison.OrdinalIgnoreCase) >= 0 ) 
                     {
                         spotlightResponseItem = item;
-                    };
+                    }
 
                     //Manifest
                     if (item.Path.IndexOf("livetile", StringComparison.OrdinalIgnoreCase) >= 0)
@@ -148,7 +148,7 @@ namespace WinStoreTasks
                         manifestResponseItem = item;
                         // This single expiry is applied to every generated template.
                         expiryUtc = item.ExpiryUtc;
-                    };
+                    }
                 }
 
                 SpotlightList spotlightList = await JsonHelper.DeserializeObjectAsync<SpotlightList>(spotlightResponseItem.Payload.ToString());
