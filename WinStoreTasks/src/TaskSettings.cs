@@ -33,14 +33,12 @@ namespace WinStoreTasks
         public static string GetStringValue(string key)
         {
             // The indexer throws for a missing key, so callers check ValueExists first.
-            object value = GetContainer().Values[key];
-            return value as string;
+            return GetContainer().Values[key] as string;
         }
 
         public static void SetStringValue(string key, string value)
         {
-            ApplicationDataContainer container = GetContainer();
-            container.Values[key] = value;
+            GetContainer().Values[key] = value;
         }
 
         public static long GetLongValue(string key)
